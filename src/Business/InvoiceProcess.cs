@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using SignInvoice.Models;
 using SignInvoice.Service;
 using SignInvoice.Common;
-using SignInvoice.Presenters;
 using System.IO;
 
 namespace SignInvoice.Business
