@@ -39,6 +39,9 @@ namespace SignInvoice.Tests
             try
             {
                 Assert.True(await new SignFile().AuthenticToken(null, "SHA-256"));
+                // A second test signs with the chain of this certificate alone.
+                Assert.True(await new SignFile().AuthenticToken(null, "SHA-256"));
+                Assert.Single(SignFile.chain);
             }
             finally
             {
@@ -83,6 +86,7 @@ namespace SignInvoice.Tests
             var ns = new XmlNamespaceManager(document.NameTable);
             ns.AddNamespace("inv", InvUri);
             Assert.Equal("0000301", document.SelectSingleNode("//inv:invoiceNumber", ns).InnerText);
+            Assert.Equal("Cong ty A & B", document.SelectSingleNode("//inv:buyerLegalName", ns).InnerText);
             Assert.Equal("1,234,567", document.SelectSingleNode("//inv:totalAmountWithVAT", ns).InnerText);
             var items = document.SelectNodes("//inv:item", ns).Cast<XmlNode>().ToList();
             // Only the taxed line carries its VAT amount.

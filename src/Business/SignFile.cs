@@ -109,9 +109,10 @@ namespace SignInvoice.Business
         private static void BuildChain()
         {
             var chainp = new X509Chain();
-            // The bool result of Build is ignored; the elements it produced are appended to chain,
-            // leaf first.
+            // The bool result of Build is ignored; the elements it produced replace those of the
+            // last call in chain, leaf first.
             chainp.Build(pk);
+            chain.Clear();
             foreach (var element in chainp.ChainElements)
             {
                 chain.Add(DotNetUtilities.FromX509Certificate(element.Certificate));

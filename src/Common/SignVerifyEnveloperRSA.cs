@@ -164,9 +164,9 @@ namespace SignInvoice.Common
 
             pathNodeValue.Add(rootPath + "inv:invoiceAppRecordId", invoiceInfo.Id);
             pathNodeValue.Add(rootPath + "inv:invoiceType", invoiceInfo.InvoiceType);
-            pathNodeValue.Add(rootPath + "inv:templateCode", invoiceInfo.InvoiceCode.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:invoiceSeries", invoiceInfo.Symbol.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:invoiceNumber", invoiceInfo.No.EscapeXMLValue());
+            pathNodeValue.Add(rootPath + "inv:templateCode", invoiceInfo.InvoiceCode);
+            pathNodeValue.Add(rootPath + "inv:invoiceSeries", invoiceInfo.Symbol);
+            pathNodeValue.Add(rootPath + "inv:invoiceNumber", invoiceInfo.No);
             pathNodeValue.Add(rootPath + "inv:invoiceName", "HDGTT");
             pathNodeValue.Add(rootPath + "inv:signedBy", signedBy);
             pathNodeValue.Add(rootPath + "inv:invoiceIssuedDate", string.Format("{0:s}", invoiceInfo.Created));
@@ -178,14 +178,14 @@ namespace SignInvoice.Common
             pathNodeValue.Add(rootPath + "inv:rate", invoiceInfo.Rate.FomatMonney(cultureInfo.NumberFormat, stringFomat));
             pathNodeValue.Add(rootPath + "inv:privateNo", invoiceInfo.PrivateNo);
             pathNodeValue.Add(rootPath + "inv:contractDate", invoiceInfo.ContractDate.HasValue ? string.Format("{0:s}", invoiceInfo.ContractDate) : "");
-            pathNodeValue.Add(rootPath + "inv:contractNo", invoiceInfo.ContractNo.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:contractNote", invoiceInfo.ContractNote.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:typeTransit", invoiceInfo.TypeTransit.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:contractTransit", invoiceInfo.ContractTransit.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:about", invoiceInfo.About.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:storeIn", invoiceInfo.StoreIn.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:storeOut", invoiceInfo.StoreOut.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:invoiceNote", invoiceInfo.Note.EscapeXMLValue());
+            pathNodeValue.Add(rootPath + "inv:contractNo", invoiceInfo.ContractNo);
+            pathNodeValue.Add(rootPath + "inv:contractNote", invoiceInfo.ContractNote);
+            pathNodeValue.Add(rootPath + "inv:typeTransit", invoiceInfo.TypeTransit);
+            pathNodeValue.Add(rootPath + "inv:contractTransit", invoiceInfo.ContractTransit);
+            pathNodeValue.Add(rootPath + "inv:about", invoiceInfo.About);
+            pathNodeValue.Add(rootPath + "inv:storeIn", invoiceInfo.StoreIn);
+            pathNodeValue.Add(rootPath + "inv:storeOut", invoiceInfo.StoreOut);
+            pathNodeValue.Add(rootPath + "inv:invoiceNote", invoiceInfo.Note);
             pathNodeValue.Add(rootPath + "inv:replacedTemplateCode", null);
             pathNodeValue.Add(rootPath + "inv:replacedInvoiceSeries", null);
             pathNodeValue.Add(rootPath + "inv:replacedInvoiceNumber", null);
@@ -194,24 +194,24 @@ namespace SignInvoice.Common
             pathNodeValue.Add(rootPath + "inv:payments/inv:payment/inv:paymentMethodName", invoiceInfo.TypePayment);
 
 
-            pathNodeValue.Add(rootPath + "inv:sellerLegalName", invoiceInfo.CompanyName.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:sellerTaxCode", invoiceInfo.TaxCode.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:sellerAddressLine", invoiceInfo.Address.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:sellerPhoneNumber", invoiceInfo.Mobile.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:sellerFaxNumber", invoiceInfo.Fax.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:sellerEmail", invoiceInfo.Email.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:sellerBankName", invoiceInfo.BankName.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:sellerBankAccount", invoiceInfo.BankAccount.EscapeXMLValue());
+            pathNodeValue.Add(rootPath + "inv:sellerLegalName", invoiceInfo.CompanyName);
+            pathNodeValue.Add(rootPath + "inv:sellerTaxCode", invoiceInfo.TaxCode);
+            pathNodeValue.Add(rootPath + "inv:sellerAddressLine", invoiceInfo.Address);
+            pathNodeValue.Add(rootPath + "inv:sellerPhoneNumber", invoiceInfo.Mobile);
+            pathNodeValue.Add(rootPath + "inv:sellerFaxNumber", invoiceInfo.Fax);
+            pathNodeValue.Add(rootPath + "inv:sellerEmail", invoiceInfo.Email);
+            pathNodeValue.Add(rootPath + "inv:sellerBankName", invoiceInfo.BankName);
+            pathNodeValue.Add(rootPath + "inv:sellerBankAccount", invoiceInfo.BankAccount);
 
-            pathNodeValue.Add(rootPath + "inv:buyerDisplayName", invoiceInfo.CustomerName.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:buyerLegalName", invoiceInfo.CustomerName.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:buyerTaxCode", invoiceInfo.CustomerTaxCode.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:buyerAddressLine", invoiceInfo.CustomerAddress.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:buyerPhoneNumber", invoiceInfo.CustomerTel.EscapeXMLValue());
+            pathNodeValue.Add(rootPath + "inv:buyerDisplayName", invoiceInfo.CustomerName);
+            pathNodeValue.Add(rootPath + "inv:buyerLegalName", invoiceInfo.CustomerName);
+            pathNodeValue.Add(rootPath + "inv:buyerTaxCode", invoiceInfo.CustomerTaxCode);
+            pathNodeValue.Add(rootPath + "inv:buyerAddressLine", invoiceInfo.CustomerAddress);
+            pathNodeValue.Add(rootPath + "inv:buyerPhoneNumber", invoiceInfo.CustomerTel);
             pathNodeValue.Add(rootPath + "inv:buyerFaxNumber", null);
-            pathNodeValue.Add(rootPath + "inv:buyerEmail", invoiceInfo.CustomerEmail.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:buyerBankName", invoiceInfo.CustomerBankName.EscapeXMLValue());
-            pathNodeValue.Add(rootPath + "inv:buyerBankAccount", invoiceInfo.CustomerBankAccount.EscapeXMLValue());
+            pathNodeValue.Add(rootPath + "inv:buyerEmail", invoiceInfo.CustomerEmail);
+            pathNodeValue.Add(rootPath + "inv:buyerBankName", invoiceInfo.CustomerBankName);
+            pathNodeValue.Add(rootPath + "inv:buyerBankAccount", invoiceInfo.CustomerBankAccount);
 
             pathNodeValue.Add(rootPath + "inv:invoiceTaxBreakdowns/inv:invoiceTaxBreakdown/inv:vatPercentage", null);
             pathNodeValue.Add(rootPath + "inv:invoiceTaxBreakdowns/inv:invoiceTaxBreakdown/inv:vatPercentageDisplay", null);

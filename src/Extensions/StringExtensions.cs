@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Security;
 
 namespace SignInvoice.Extensions
 {
@@ -34,14 +33,6 @@ namespace SignInvoice.Extensions
         public static List<string> ConvertToList(this string value, char separator)
         {
             return value.Split(separator).ToList();
-        }
-
-        /// <summary>
-        /// Escapes the characters XML reserves; null stays null.
-        /// </summary>
-        public static string EscapeXMLValue(this string value)
-        {
-            return SecurityElement.Escape(value);
         }
     }
 }
