@@ -105,23 +105,36 @@ namespace SignInvoice
 
 		private async void ProcessInvoices(string token, int releaseId, List<InvoicesRelease> listInvoiceRelease)
 		{		
-	        string folderContainInvoices = Path.Combine(currentForlder,
-				"Release",
-				releaseId.ToString());
-
-			int statusSign = await this.SignInvoices(token, releaseId, listInvoiceRelease);
-					
-			if (GlobalData.Instance.currentUser.Company.OpenFileWhenSign && statusSign == SignInvoiceSuccefull)
+			try
 			{
-				List<string> resultSignFile = await this.DownloadFileInvoiceSign(listInvoiceRelease, token, folderContainInvoices);
+		        string folderContainInvoices = Path.Combine(currentForlder,
+					"Release",
+					releaseId.ToString());
+
+				int statusSign = await this.SignInvoices(token, releaseId, listInvoiceRelease);
+					
+				if (GlobalData.Instance.currentUser.Company.OpenFileWhenSign && statusSign == SignInvoiceSuccefull)
+				{
+					List<string> resultSignFile = await this.DownloadFileInvoiceSign(listInvoiceRelease, token, folderContainInvoices);
 										
-		        string folderContantFile = this.CreateFolderContantFileSign(folderContainInvoices, releaseId);
-				string outFile = Path.Combine(folderContantFile, $"{releaseId}.pdf");
-				await OpenFileWhenSignSuccessfull(resultSignFile, outFile);
-			}
+			        string folderContantFile = this.CreateFolderContantFileSign(folderContainInvoices, releaseId);
+					string outFile = Path.Combine(folderContantFile, $"{releaseId}.pdf");
+					await OpenFileWhenSignSuccessfull(resultSignFile, outFile);
+				}
 						
-		    this.ShowMessageByStatusSignFile(statusSign, listInvoiceRelease.Count);
-			
+			    this.ShowMessageByStatusSignFile(statusSign, listInvoiceRelease.Count);
+			}
+			catch (RestException rex)
+			{
+				MessageBoxUtil.Show("Lỗi trong quá trình kết nối với hệ thống máy chủ, vui lòng liên hệ với nhà cung cấp dịch vụ");
+				Common.Logger.Default.Error(rex);
+			}
+			catch (Exception ex)
+			{
+				MessageBoxUtil.Show("Lỗi trong quá trình khởi tạo hệ thống, vui lòng liên hệ với nhà cung cấp dịch vụ");
+				Common.Logger.Default.Error(ex);
+			}
+
 			Environment.Exit(0);
 		}
 
@@ -403,7 +416,7 @@ namespace SignInvoice
 				InvoiceProcess.UploadInvoiceSigned(token, ReleaseId, fileUnits, isClientSign);							
 				File.Delete(fullPathFileSource);
 			})
-			.ContinueWith(x => true);
+			.ContinueWith(x => !x.IsFaulted);
 
 			return result;
 		}

@@ -116,12 +116,22 @@ namespace SignInvoice.Tests
             Assert.Null(service.Read<StatusReleaseInvoice>("status", "client-202.json"));
             Assert.False(Directory.Exists(Path.Combine(service.State, "uploads", "client", "202")));
 
-            // Cancelling the picker, an empty release and a token the service does not know each
-            // end after one message and leave the service as it was.
+            // Cancelling the picker, an empty release, a token the service does not know, and a
+            // signing whose zip (a folder is in its place) or whose upload (a file is where its
+            // parts go) fails each end after one message and leave the service as it was.
+            const string vendorRelease = "{\"token\":\"TOKEN-VENDOR\",\"releaseId\":1,\"isClientSign\":false}";
             var before = Snapshot();
-            service.RunProgram("{\"token\":\"TOKEN-VENDOR\",\"releaseId\":1,\"isClientSign\":false}", ServiceFixture.Picker, "Escape", ServiceFixture.Message, "Return");
+            service.RunProgram(vendorRelease, ServiceFixture.Picker, "Escape", ServiceFixture.Message, "Return");
             service.RunProgram("{\"token\":\"TOKEN-VENDOR\",\"releaseId\":2,\"isClientSign\":false}", ServiceFixture.Picker, "Return", ServiceFixture.Message, "Return");
             service.RunProgram("{\"token\":\"TOKEN-UNKNOWN\",\"releaseId\":1,\"isClientSign\":false}", ServiceFixture.Message, "Return");
+            var zip = Directory.CreateDirectory(Path.Combine(ServiceFixture.AppFolder, "Release", "1", "XML.zip"));
+            service.RunProgram(vendorRelease, ServiceFixture.Picker, "Return", ServiceFixture.Message, "Return");
+            zip.Delete();
+            var parts = Path.Combine(ServiceFixture.AppFolder, "Temp");
+            Directory.Delete(parts, true);
+            File.WriteAllText(parts, "");
+            service.RunProgram(vendorRelease, ServiceFixture.Picker, "Return", ServiceFixture.Message, "Return");
+            File.Delete(parts);
             Assert.Equal(before, Snapshot());
         }
 

@@ -114,6 +114,9 @@ namespace SignInvoice.Tests
             FileZip.ExtractFileInvoice(zip, Path.Combine(folder, "out"));
             Assert.Equal("<a/>", File.ReadAllText(Path.Combine(folder, "out", "XML", "1_0000001_sign.xml")));
             Assert.False(File.Exists(zip));
+            // A folder in the zip's place fails the zip, and the failure reaches the caller.
+            Directory.CreateDirectory(zip);
+            await Assert.ThrowsAnyAsync<Exception>(() => FileZip.ZipFileInvoice(xml));
         }
     }
 

@@ -32,7 +32,8 @@ namespace SignInvoice.Common
         {
             // Stays null, and is returned as null, when the folder is missing; otherwise the zip
             // is built on a worker task at the folder path plus .zip, for example C:\Inv\A to
-            // C:\Inv\A.zip, with any old zip deleted first.
+            // C:\Inv\A.zip, with any old zip deleted first; a failed zip creation throws on to the
+            // caller.
             string zipFullPathFile = null;
             //source Folder File
             if (Directory.Exists(sourceFile))
@@ -43,7 +44,7 @@ namespace SignInvoice.Common
                     if (File.Exists(zipFullPathFile))
                         File.Delete(zipFullPathFile);
                     ZipFile.CreateFromDirectory(sourceFile, zipFullPathFile);
-                }).ContinueWith(x => zipFullPathFile);
+                }).ContinueWith(x => { x.GetAwaiter().GetResult(); return zipFullPathFile; });
             }
 
             return zipFullPathFile;
