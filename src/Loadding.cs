@@ -62,6 +62,7 @@ namespace SignInvoice
 			{
 				Common.Logger.Default.Error(ex);
 				MessageBox.Show("Lỗi trong quá trình khởi tạo hệ thống, vui lòng liên hệ với nhà cung cấp dịch vụ");
+				Environment.Exit(0);
 			}
 		}
 

@@ -33,7 +33,7 @@ namespace SignInvoice.Common
             // empty string and so reads back as null.
             if (date != default(DateTime))
             {
-                writer.WriteValue(date.ToString("dd/MM/yyyy"));
+                writer.WriteValue(date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture));
             }
             else
             {

@@ -31,10 +31,11 @@ namespace SignInvoice.Common
         }
 
         /// <summary>
-        /// Set at the start of each Log call and read back in its finally block; as one field per
-        /// instance, it is shared by all calls on that instance.
+        /// Set at the start of each Log call and read back in its finally block; one field per
+        /// thread, so calls on other threads do not overwrite it.
         /// </summary>
-        private CultureInfo originalCultureInfo;
+        [ThreadStatic]
+        private static CultureInfo originalCultureInfo;
 
         public void Log(LogLevel level, string message, params object[] args)
         {

@@ -23,7 +23,8 @@ namespace SignInvoice.Common
                 string invURI = "http://laphoadon.gdt.gov.vn/2014/09/invoicexml/v1";
                 XmlDocument originalDoc = new XmlDocument();
                 originalDoc.PreserveWhitespace = false;
-                originalDoc.Load(new XmlTextReader(FileName) { XmlResolver = null });
+                using (var reader = new XmlTextReader(FileName) { XmlResolver = null })
+                    originalDoc.Load(reader);
                 XmlNamespaceManager invNsmgr = new XmlNamespaceManager(originalDoc.NameTable);
                 invNsmgr.AddNamespace("inv", invURI);
 
@@ -69,8 +70,9 @@ namespace SignInvoice.Common
                 return SignedFileName;
 
             }
-            catch
+            catch (Exception ex)
             {
+                Logger.Default.Error(ex);
                 return string.Empty;
             }
         }
@@ -270,7 +272,8 @@ namespace SignInvoice.Common
                 doc.PreserveWhitespace = false;
 
                 // Load the document with file content.
-                doc.Load(new XmlTextReader(fileName) { XmlResolver = null });
+                using (var reader = new XmlTextReader(fileName) { XmlResolver = null })
+                    doc.Load(reader);
 
                 // Create a SignedXml object.
                 SignedXml signedXml = new SignedXml(doc);
@@ -321,8 +324,9 @@ namespace SignInvoice.Common
                 xmltw.Close();
                 return signedFileName;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logger.Default.Error(ex);
                 return string.Empty;
             }
         }
