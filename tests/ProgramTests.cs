@@ -1,6 +1,7 @@
 /*
- * Jobs 1-4 of the plan, run through the real SignInvoice.exe against the service stand-in, and
- * the ways a run ends without signing.
+ * Signing a vendor release and a client's invoice, registering and checking the certificate and
+ * opening the signed invoices, run through the real SignInvoice.exe against the service stand-in,
+ * and the ways a run ends without signing.
  */
 using System.Collections.Generic;
 using System.IO;

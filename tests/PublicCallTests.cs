@@ -1,5 +1,6 @@
 /*
- * Jobs 5-7 of the plan, through the public calls other programs make.
+ * Test-signing the PDF template, filling and signing an invoice XML and logging in, through the
+ * public calls other programs make.
  */
 using System;
 using System.Collections.Generic;
