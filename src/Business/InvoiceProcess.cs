@@ -33,7 +33,7 @@ namespace SignInvoice.Business
             }
             // Example: invoice 15 with number 0000123 is saved as 15_0000123_sign.pdf inside that
             // folder.
-            fullPathFile = fullPathFile = Path.Combine(fullPathFile, $"{innvoiceId}_{invoiceNo}_sign.pdf");
+            fullPathFile = Path.Combine(fullPathFile, $"{innvoiceId}_{invoiceNo}_sign.pdf");
             await _apiService.GetFileInvoices(innvoiceId, fullPathFile);
             return fullPathFile;
         }

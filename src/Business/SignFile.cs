@@ -177,7 +177,7 @@ namespace SignInvoice.Business
                 BuildChain();
                 try
                 {
-                    fileOutPutSign = Path.Combine(rootPath, $"{"sign"}{DateTime.Now.ToString("yyyyMMddHHmmss")}.pdf");
+                    fileOutPutSign = Path.Combine(rootPath, $"sign{DateTime.Now.ToString("yyyyMMddHHmmss")}.pdf");
                     using (var fsnew = new FileStream(fileOutPutSign, FileMode.Create))
                     using (var pdfReader = new PdfReader(pathFileTemplate))
                     {

@@ -147,10 +147,7 @@ namespace SignInvoice.Common
                 {
                     foreach (XmlNode node in doc.SelectNodes(invoicePath, nsmgr))
                     {
-                        if (data != null)
-                        {
-                            node.InnerText = data.ToString();
-                        }
+                        node.InnerText = data.ToString();
                     }
                 }
 

@@ -31,7 +31,7 @@ namespace SignInvoice.Common
 
         public static bool IsGreaterThanZero(long? number)
         {
-            return number != null && number != null && number > 0;
+            return number != null && number > 0;
         }
 
         public static bool IsEmail(string str)
@@ -60,7 +60,7 @@ namespace SignInvoice.Common
 
         public static bool IsLessThanCurrentDay(DateTime? datetime)
         {
-            if (datetime == null || datetime == null)
+            if (datetime == null)
             {
                 return true;
             }
