@@ -60,7 +60,7 @@ namespace SignInvoice
 			}
 			catch(Exception ex)
 			{
-				Common.Logger.Default.Error(ex);
+				Logger.Default.Error(ex);
 				MessageBox.Show("Lỗi trong quá trình khởi tạo hệ thống, vui lòng liên hệ với nhà cung cấp dịch vụ");
 				Environment.Exit(0);
 			}
@@ -77,13 +77,13 @@ namespace SignInvoice
 			catch (RestException rex)
 			{																
 				MessageBoxUtil.Show("Lỗi trong quá trình kết nối với hệ thống máy chủ, vui lòng liên hệ với nhà cung cấp dịch vụ");
-				Common.Logger.Default.Error(rex);
+				Logger.Default.Error(rex);
 				Application.Exit();
 			}
 			catch (Exception ex)
 			{
 				MessageBoxUtil.Show("Lỗi trong quá trình khởi tạo hệ thống, vui lòng liên hệ với nhà cung cấp dịch vụ");
-				Common.Logger.Default.Error(ex);
+				Logger.Default.Error(ex);
 				Application.Exit();
 			}
 		}
@@ -128,12 +128,12 @@ namespace SignInvoice
 			catch (RestException rex)
 			{
 				MessageBoxUtil.Show("Lỗi trong quá trình kết nối với hệ thống máy chủ, vui lòng liên hệ với nhà cung cấp dịch vụ");
-				Common.Logger.Default.Error(rex);
+				Logger.Default.Error(rex);
 			}
 			catch (Exception ex)
 			{
 				MessageBoxUtil.Show("Lỗi trong quá trình khởi tạo hệ thống, vui lòng liên hệ với nhà cung cấp dịch vụ");
-				Common.Logger.Default.Error(ex);
+				Logger.Default.Error(ex);
 			}
 
 			Environment.Exit(0);
@@ -218,7 +218,7 @@ namespace SignInvoice
 
 			if (SignFile.pk == null)
 			{
-				SignInvoice.Common.MessageBoxUtil.Show("Không tìm thấy thiết bị chữ ký số, vui lòng kiểm tra thiết bị");
+				MessageBoxUtil.Show("Không tìm thấy thiết bị chữ ký số, vui lòng kiểm tra thiết bị");
 				Environment.Exit(0);
 			}
 						
@@ -229,7 +229,7 @@ namespace SignInvoice
 			}
 			else if (!GlobalData.Instance.currentUser.Company.CheckToken && !GlobalData.Instance.keyStore.SerialNumber.IsNullOrEmpty() && !SignFile.pk.SerialNumber.IsEquals(GlobalData.Instance.keyStore.SerialNumber))
 			{
-				SignInvoice.Common.MessageBoxUtil.Show("Chữ ký số không hợp lệ với chứ số đã đăng ký với hệ thống vui lòng kiểm tra lại");
+				MessageBoxUtil.Show("Chữ ký số không hợp lệ với chứ số đã đăng ký với hệ thống vui lòng kiểm tra lại");
 				Environment.Exit(0);
 			}			
 		}
@@ -271,7 +271,7 @@ namespace SignInvoice
 		{
 			var resultOpenFile = await Task.Factory.StartNew(()=>{
                 MergeFile(resultSignFile,outFile);
-				System.Diagnostics.Process.Start("explorer.exe", string.Format("/select, {0}", outFile));
+				Process.Start("explorer.exe", string.Format("/select, {0}", outFile));
 			})
 			.ContinueWith(x => true);
 			return resultOpenFile;
@@ -310,7 +310,7 @@ namespace SignInvoice
 							}
 							pdf.FreeReader(reader);
 							reader.Close();
-							System.IO.File.Delete(pdfFile);
+							File.Delete(pdfFile);
 
 						}
 					}
@@ -399,13 +399,13 @@ namespace SignInvoice
 			switch (statusSign)
 			{
 				case NotNotFoundInvoice:
-					SignInvoice.Common.MessageBoxUtil.Show("Không có dữ liệu phát hành hóa đơn");
+					MessageBoxUtil.Show("Không có dữ liệu phát hành hóa đơn");
 					break;
 				case SignInvoiceSuccefull:									
-					SignInvoice.Common.MessageBoxUtil.Show($"Đã xác thực thành công {numberInvoiceSign} hóa đơn");
+					MessageBoxUtil.Show($"Đã xác thực thành công {numberInvoiceSign} hóa đơn");
 					break;
 				default:
-					SignInvoice.Common.MessageBoxUtil.Show("Đã có lỗi trong quá trình xác thực hóa đơn, vui lòng kiểm tra lại token hoặc liên hệ với quản trị");
+					MessageBoxUtil.Show("Đã có lỗi trong quá trình xác thực hóa đơn, vui lòng kiểm tra lại token hoặc liên hệ với quản trị");
 					break;
 			}
 		}

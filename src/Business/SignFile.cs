@@ -122,8 +122,8 @@ namespace SignInvoice.Business
         #region Ký xml
         public async Task<Dictionary<string, string>> ExecSignToXml(string fileOutput, Dictionary<string, string> fileXML, string signedBy)
         {
-            string outputDirPath = System.IO.Path.Combine(fileOutput, "XML");
-            System.IO.Directory.CreateDirectory(outputDirPath);
+            string outputDirPath = Path.Combine(fileOutput, "XML");
+            Directory.CreateDirectory(outputDirPath);
             // Captured by the worker lambda; set to N when a file fails, which also stops the
             // remaining files.
             string signSuccessfully = "Y";
@@ -137,7 +137,7 @@ namespace SignInvoice.Business
                 string[] xpath = { "#data" };
                 foreach (var xDoc in fileXML)
                 {
-                    var output = System.IO.Path.Combine(outputDirPath, xDoc.Key);
+                    var output = Path.Combine(outputDirPath, xDoc.Key);
                     string resultPath = SignVerifyEnveloperRSA.SignXmlFile(xDoc.Value,
                         output,
                         privateKey, xpath, pk);

@@ -97,7 +97,7 @@ namespace SignInvoice.Service
             {
                 _restClient.UploadMutileFiles(invoiceFileUrl, filepart, releaseId.ToString(),
                     files.TotalFileParts, partNo);
-                System.IO.File.Delete(filepart);
+                File.Delete(filepart);
                 partNo++;
             }            
         }
