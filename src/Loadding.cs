@@ -198,9 +198,7 @@ namespace SignInvoice
 
 		private List<InvoicesRelease> GetInvoicesOfVendor(string token, int releaseId)
 		{
-			List<InvoicesRelease> listInvoicesRelease = InvoiceProcess.GetInvoicesRelease(token, releaseId);
-					
-			return listInvoicesRelease;
+			return InvoiceProcess.GetInvoicesRelease(token, releaseId);
 		}
 
 		private void timerShowProcess_Tick(object sender, EventArgs e)
@@ -262,19 +260,16 @@ namespace SignInvoice
 				p.Signed = true;
 			});
 
-			RestResultCode resultResultCode = await InvoiceProcess.UpdataStatusInvoicesRelease(token, releaseId, invoiceRelease_Ok);
-		
-			return resultResultCode;
+			return await InvoiceProcess.UpdataStatusInvoicesRelease(token, releaseId, invoiceRelease_Ok);
 		}
 				
 		private static async Task<bool> OpenFileWhenSignSuccessfull(List<string> resultSignFile, string outFile) 
 		{
-			var resultOpenFile = await Task.Factory.StartNew(()=>{
+			return await Task.Factory.StartNew(()=>{
                 MergeFile(resultSignFile,outFile);
 				Process.Start("explorer.exe", string.Format("/select, {0}", outFile));
 			})
 			.ContinueWith(x => true);
-			return resultOpenFile;
 		}
 		
 		private static string GetVerificationCode(int invoiceId)
@@ -284,8 +279,7 @@ namespace SignInvoice
 			{
 				rng.GetBytes(randomBytes);
 			}
-			var _verificationCode = BitConverter.ToInt32(randomBytes, 0).ToString("x");
-			return _verificationCode.ToUpper();
+			return BitConverter.ToInt32(randomBytes, 0).ToString("x").ToUpper();
 		}
 
 		private static string MergeFile(List<string> resultSignFile, string outFile)
@@ -322,7 +316,7 @@ namespace SignInvoice
 		
 		private async Task<bool> DeleteFileInvoice(List<InvoicesRelease> resultRelease)
 		{
-			var resultDelete = await Task.Factory.StartNew(()=> {
+			return await Task.Factory.StartNew(()=> {
 				resultRelease.ForEach(p=> {
 					if (File.Exists(p.FullPathFileInvoiceSign)) 
 					{
@@ -336,7 +330,6 @@ namespace SignInvoice
 				});					
 			})
 			.ContinueWith(x => true);
-			return resultDelete;
 		}
 
 		private async Task<List<string>> DownloadFileInvoiceSign(List<InvoicesRelease> invoicesRelease, string token,string fullPathFile)
@@ -412,14 +405,12 @@ namespace SignInvoice
 
 		private async Task<bool> UploadInvoiceSign(string fullPathFileSource, string token, int ReleaseId, bool isClientSign)
 		{	
-			var result = await Task.Factory.StartNew(()=> {
+			return await Task.Factory.StartNew(()=> {
 				var fileUnits = this.SplitFile(fullPathFileSource);
 				InvoiceProcess.UploadInvoiceSigned(token, ReleaseId, fileUnits, isClientSign);							
 				File.Delete(fullPathFileSource);
 			})
 			.ContinueWith(x => !x.IsFaulted);
-
-			return result;
 		}
 
 		private FileUnits SplitFile(string fullPathFileSource)

@@ -57,22 +57,19 @@ namespace SignInvoice.Business
         public static List<InvoicesRelease> GetInvoicesRelease(string token, int releaseId)
         {
             _apiService = new RestApiService(token);
-            var invoices = _apiService.GetInvoicesRelease(releaseId);
-            return invoices;
+            return _apiService.GetInvoicesRelease(releaseId);
         }
         public static async Task<RestResultCode> UpdataStatusInvoicesRelease(string token, int releaseId, StatusReleaseInvoice statusInvoicesRelease)
         {
             _apiService = new RestApiService(token);
             // The service's result code is passed through unchanged; callers decide what a code
             // other than NoError means.
-            RestResultCode results = await _apiService.UpdateStatusReleaseInvoice(releaseId, statusInvoicesRelease);
-            return results;
+            return await _apiService.UpdateStatusReleaseInvoice(releaseId, statusInvoicesRelease);
         }
         public static InvoiceClientSign GetInvoicesOfClient(string token, int invoiceId)
         {
             _apiService = new RestApiService(token);
-            var response = _apiService.GetInvoicesOfClient(invoiceId);
-            return response;
+            return _apiService.GetInvoicesOfClient(invoiceId);
         }
     }
 }

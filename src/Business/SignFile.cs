@@ -128,7 +128,7 @@ namespace SignInvoice.Business
             // remaining files.
             string signSuccessfully = "Y";
             string taxCode = GlobalData.Instance.currentUser.Company.TaxCode;
-            var results = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 var resultPaths = new Dictionary<string, string>();
                 // The cast needs an RSA key exposed as RSACryptoServiceProvider; any other key
@@ -158,7 +158,6 @@ namespace SignInvoice.Business
                 x.Result.Add("signSuccessfully", signSuccessfully);
                 return x.Result;
             });
-            return results;
         }
         #endregion Ký xml
         #region Ký PDF
@@ -170,7 +169,7 @@ namespace SignInvoice.Business
             var pathFileTemplate = Path.Combine(rootPath, templatepdfFile);
             var fileOutPutSign = string.Empty;
             bool authenticSuccessfully = false;
-            var results = await Task.Factory.StartNew(() =>
+            return await Task.Factory.StartNew(() =>
             {
                 // The chain is built on the worker just before signing, because SignDetached
                 // embeds it.
@@ -210,7 +209,6 @@ namespace SignInvoice.Business
                     File.Delete(fileOutPutSign);
                 }
             }).ContinueWith(x => authenticSuccessfully);
-            return results;
         }
         private static ITSAClient GetTasClient()
         {

@@ -156,7 +156,6 @@ namespace SignInvoice.Common
 
         private static Dictionary<string, object> InitPathNodeData(InvoiceInfo invoiceInfo, string signedBy)
         {
-            var dtNow = invoiceInfo.Created;
             var cultureInfo = CultureInfo.GetCultureInfo("en-US");
             Dictionary<string, object> pathNodeValue = new Dictionary<string, object>();
             string rootPath = "/inv:invoice/inv:invoiceData/";
@@ -169,8 +168,8 @@ namespace SignInvoice.Common
             pathNodeValue.Add(rootPath + "inv:invoiceName", "HDGTT");
             pathNodeValue.Add(rootPath + "inv:signedBy", signedBy);
             pathNodeValue.Add(rootPath + "inv:invoiceIssuedDate", string.Format("{0:s}", invoiceInfo.Created));
-            pathNodeValue.Add(rootPath + "inv:signedDate", string.Format("{0:s}", dtNow));
-            pathNodeValue.Add(rootPath + "inv:submittedDate", string.Format("{0:s}", dtNow));
+            pathNodeValue.Add(rootPath + "inv:signedDate", string.Format("{0:s}", invoiceInfo.Created));
+            pathNodeValue.Add(rootPath + "inv:submittedDate", string.Format("{0:s}", invoiceInfo.Created));
             pathNodeValue.Add(rootPath + "inv:currencyCode", invoiceInfo.Currency ?? "VND");
             pathNodeValue.Add(rootPath + "inv:currencyRate", invoiceInfo.CurrencyRate.FomatMonney(cultureInfo.NumberFormat, stringFomat));
             pathNodeValue.Add(rootPath + "inv:currencyRateInwords", null);

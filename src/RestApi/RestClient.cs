@@ -77,7 +77,6 @@ namespace SignInvoice.RestApi
         public void UploadMutileFiles(string requestUri, string fullPathSourceFile, string fileName, int totalPart, int indexChum)
         {
             var content = new ByteArrayContent(File.ReadAllBytes(fullPathSourceFile));
-            var filename = new StringContent(fileName);
             using (var form = new MultipartFormDataContent())
             {
                 form.Add(content, "fileName", "Invoice");

@@ -79,8 +79,7 @@ namespace SignInvoice.Service
         }
 
         public RestResultCode UpdateKeyStores(KeyStoreOfCompany keyStoreInfo) {
-            var url = updatekeyStores;
-            var result = _restClient.Post<KeyStoreOfCompany, ApiResponse<ChangeResultModel>>(url, keyStoreInfo);
+            var result = _restClient.Post<KeyStoreOfCompany, ApiResponse<ChangeResultModel>>(updatekeyStores, keyStoreInfo);
             return result.Code;
         }
 
