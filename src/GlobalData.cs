@@ -4,7 +4,7 @@ using SignInvoice.Models;
 namespace SignInvoice
 {
     /// <summary>
-    /// Содержит глобальные переменные приложения, такие как данные текущего пользователя или ключи запросов.
+    /// Holds the program's shared values: the release being signed, the current user and the company's key store.
     /// </summary>
     public class GlobalData
     {
