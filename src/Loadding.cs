@@ -19,7 +19,7 @@ namespace SignInvoice
 	{				
 		private const string tempFile = "Temp";
 		private const int CP_NOCLOSE_BUTTON = 0x200;
-		private const int NotNotFoundInvoice = 1;
+		private const int NotFoundInvoice = 1;
 		private const int SignInvoiceSuccefull = 2;
 		private const int SignInvoiceError = 3;
 		private SignFile signFile;
@@ -151,7 +151,7 @@ namespace SignInvoice
 			
 			if (countInvoiceSign == 0)
 			{
-				return NotNotFoundInvoice;
+				return NotFoundInvoice;
 			}
 						
 			string inforeCompany = SignFile.GetInforeCompany(this.SubjectCompany);
@@ -245,7 +245,7 @@ namespace SignInvoice
 			
 		private async Task<RestResultCode> UpdateStatusReleaseInvoice(string token, int releaseId, List<InvoicesRelease> invoiceRelease)
 		{
-			var invoiceRelease_Ok = new StatusReleaseInvoice
+			var statusReleaseInvoice = new StatusReleaseInvoice
 			{			
 				SSL = this.sslOfToken,
 				TokenCompany = SignFile.GetInforeCompany(this.SubjectCompany),
@@ -253,14 +253,14 @@ namespace SignInvoice
 				InvoicesRelease = invoiceRelease
 			};
 
-			invoiceRelease_Ok.InvoicesRelease.ForEach(p => {
+			statusReleaseInvoice.InvoicesRelease.ForEach(p => {
 				p.VerificationCode = GetVerificationCode(p.InvoiceId);
 				p.DateRelease = GlobalData.Instance.currentUser.Company.CurrentDate.Value;
 				p.Printed = false;
 				p.Signed = true;
 			});
 
-			return await InvoiceProcess.UpdataStatusInvoicesRelease(token, releaseId, invoiceRelease_Ok);
+			return await InvoiceProcess.UpdataStatusInvoicesRelease(token, releaseId, statusReleaseInvoice);
 		}
 				
 		private static async Task<bool> OpenFileWhenSignSuccessfull(List<string> resultSignFile, string outFile) 
@@ -391,7 +391,7 @@ namespace SignInvoice
 		{			
 			switch (statusSign)
 			{
-				case NotNotFoundInvoice:
+				case NotFoundInvoice:
 					MessageBoxUtil.Show("Không có dữ liệu phát hành hóa đơn");
 					break;
 				case SignInvoiceSuccefull:									

@@ -22,7 +22,7 @@ namespace SignInvoice.Business
             _apiService = new RestApiService(token);
             return _apiService.GetAccoutInfo(token);
         }
-        public static async Task< string> DownloadFileInvoices(string token,int innvoiceId, string invoiceNo, string fullPathFile)
+        public static async Task< string> DownloadFileInvoices(string token,int invoiceId, string invoiceNo, string fullPathFile)
         {
             _apiService = new RestApiService(token);
             // The argument is a folder path, so File.Exists is false for it and CreateDirectory
@@ -33,11 +33,11 @@ namespace SignInvoice.Business
             }
             // Example: invoice 15 with number 0000123 is saved as 15_0000123_sign.pdf inside that
             // folder.
-            fullPathFile = Path.Combine(fullPathFile, $"{innvoiceId}_{invoiceNo}_sign.pdf");
-            await _apiService.GetFileInvoices(innvoiceId, fullPathFile);
+            fullPathFile = Path.Combine(fullPathFile, $"{invoiceId}_{invoiceNo}_sign.pdf");
+            await _apiService.GetFileInvoices(invoiceId, fullPathFile);
             return fullPathFile;
         }
-        public static async Task<string> DownLoadXMLFile(string token,int innvoiceId, string invoiceNo, string fullPathFile)
+        public static async Task<string> DownLoadXMLFile(string token,int invoiceId, string invoiceNo, string fullPathFile)
         {
             _apiService = new RestApiService(token);
             if (!File.Exists(fullPathFile))
@@ -45,8 +45,8 @@ namespace SignInvoice.Business
                 Directory.CreateDirectory(fullPathFile);
             }
             // Same naming without the suffix, e.g. 15_0000123.xml.
-            fullPathFile = Path.Combine(fullPathFile, $"{innvoiceId}_{invoiceNo}.xml");
-            await _apiService.DownloadFileXml(innvoiceId, fullPathFile);
+            fullPathFile = Path.Combine(fullPathFile, $"{invoiceId}_{invoiceNo}.xml");
+            await _apiService.DownloadFileXml(invoiceId, fullPathFile);
             return fullPathFile;
         }
         public static void UploadInvoiceSigned(string token,int releaseId, FileUnits files, bool isClientSign = false)

@@ -69,7 +69,7 @@ namespace SignInvoice.Business
             ocspClient = new OcspClientBouncyCastle(null);
             // Scans chain as it stands at construction; if no certificate there gives a TSA URL,
             // tsaClient stays null.
-            tsaClient = GetTasClient();
+            tsaClient = GetTsaClient();
             crlList = new List<ICrlClient>();
             crlList.Add(new CrlClientOnline(chain));
         }
@@ -80,8 +80,8 @@ namespace SignInvoice.Business
             var all = st.Certificates;
             // validOnly false keeps certificates that fail chain validation, so only the
             // time-validity filter applies.
-            X509Certificate2Collection collection1 = all.Find(X509FindType.FindByTimeValid, DateTime.Now, validOnly: false);
-            X509Certificate2Collection scollection = X509Certificate2UI.SelectFromCollection(collection1, "Chọn thiết bị xác thực ", "Chọn một chứng chỉ từ danh sách dưới đây để nhận thông tin về chứng chỉ đó", X509SelectionFlag.MultiSelection);
+            X509Certificate2Collection timeValidCertificates = all.Find(X509FindType.FindByTimeValid, DateTime.Now, validOnly: false);
+            X509Certificate2Collection scollection = X509Certificate2UI.SelectFromCollection(timeValidCertificates, "Chọn thiết bị xác thực ", "Chọn một chứng chỉ từ danh sách dưới đây để nhận thông tin về chứng chỉ đó", X509SelectionFlag.MultiSelection);
             // Several may be picked but only the first is returned; cancelling or picking none
             // gives null.
             if (scollection.Count > 0)
@@ -92,10 +92,10 @@ namespace SignInvoice.Business
         /// Returns the first comma-separated part containing CN= with that prefix removed, e.g.
         /// "CN=Example Ltd, O=Example" gives "Example Ltd"; empty if no part matches.
         /// </summary>
-        public static string GetInforeCompany(string subJect)
+        public static string GetInforeCompany(string subject)
         {
             var result = string.Empty;
-            foreach (var info in subJect.ConvertToList(','))
+            foreach (var info in subject.ConvertToList(','))
             {
                 var tmp = info.Trim();
                 if (tmp.Trim().Contains(keyGetCompany))
@@ -108,12 +108,12 @@ namespace SignInvoice.Business
         }
         private static void BuildChain()
         {
-            var chainp = new X509Chain();
+            var x509Chain = new X509Chain();
             // The bool result of Build is ignored; the elements it produced replace those of the
             // last call in chain, leaf first.
-            chainp.Build(pk);
+            x509Chain.Build(pk);
             chain.Clear();
-            foreach (var element in chainp.ChainElements)
+            foreach (var element in x509Chain.ChainElements)
             {
                 chain.Add(DotNetUtilities.FromX509Certificate(element.Certificate));
             }
@@ -210,7 +210,7 @@ namespace SignInvoice.Business
                 }
             }).ContinueWith(x => authenticSuccessfully);
         }
-        private static ITSAClient GetTasClient()
+        private static ITSAClient GetTsaClient()
         {
             ITSAClient tsaClient = null;
             for (int i = 0; i < chain.Count; i++)

@@ -74,14 +74,14 @@ namespace SignInvoice.RestApi
             return true;
         }
 
-        public void UploadMutileFiles(string requestUri, string fullPathSourceFile, string fileName, int totalPart, int indexChum)
+        public void UploadMutileFiles(string requestUri, string fullPathSourceFile, string fileName, int totalPart, int indexChunk)
         {
             var content = new ByteArrayContent(File.ReadAllBytes(fullPathSourceFile));
             using (var form = new MultipartFormDataContent())
             {
                 form.Add(content, "fileName", "Invoice");
                 form.Headers.Add("name", string.Format("{0}.zip", fileName));
-                form.Headers.Add("chunk", indexChum.ToString());
+                form.Headers.Add("chunk", indexChunk.ToString());
                 form.Headers.Add("chunks", totalPart.ToString());
                 var responseMessage = base.PostAsync(requestUri, form).Result;
                 responseMessage.CustomEnsureSuccessStatusCodeFile();

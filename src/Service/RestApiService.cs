@@ -26,7 +26,7 @@ namespace SignInvoice.Service
         const string InvoicesRelease = "release/{0}";
         const string FileInvoices = "invoices/print-view/{0}"; 
         const string UpdateStatusRelease = "release/update-status/{0}";
-        const string InvoiceInfo = "invoices/invoice-Of-client/{0}";
+        const string InvoiceOfClient = "invoices/invoice-Of-client/{0}";
 
         const string URLDownloadXml = "invoices/download-xml/{0}";
 
@@ -52,9 +52,9 @@ namespace SignInvoice.Service
             return result.Data;
         }
 
-        public async Task<bool> GetFileInvoices(int relaseId, string fileWriteTo)
+        public async Task<bool> GetFileInvoices(int invoiceId, string fileWriteTo)
         {
-            var url = string.Format(FileInvoices,relaseId);
+            var url = string.Format(FileInvoices,invoiceId);
             return await _restClient.GetFileAsync(url, fileWriteTo);            
         }
 
@@ -102,7 +102,7 @@ namespace SignInvoice.Service
         }
 
         public InvoiceClientSign GetInvoicesOfClient(int invoiceId) {
-            var url = string.Format(InvoiceInfo, invoiceId);
+            var url = string.Format(InvoiceOfClient, invoiceId);
             var result = _restClient.Get<ApiResponse<InvoiceClientSign>>(url);
             return result.Data;
         }
